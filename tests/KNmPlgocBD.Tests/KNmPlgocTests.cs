@@ -119,6 +119,18 @@ namespace KNmPlgocBD.Tests
                 string error;
                 Assert.Equal(1, plgoc.ProgramLogin(new object[] { "" }, out datos, out error));
                 Assert.Equal("Usuario no valido", error);
+
+                // sin servidor el login tampoco es valido
+                g_Servidor.Detener();
+                try
+                {
+                    Assert.Equal(1, plgoc.ProgramLogin(new object[] { "ana" }, out datos, out error));
+                    Assert.NotEmpty(error);
+                }
+                finally
+                {
+                    g_Servidor.Iniciar();
+                }
             }
         }
 

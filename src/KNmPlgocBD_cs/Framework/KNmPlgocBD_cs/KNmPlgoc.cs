@@ -337,13 +337,13 @@ namespace KNmPlgocBD
             {
                 p_data_out = 0;
                 p_txtError = cmmEx.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException timeoutEx)
             {
                 p_data_out = 0;
                 p_txtError = timeoutEx.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
