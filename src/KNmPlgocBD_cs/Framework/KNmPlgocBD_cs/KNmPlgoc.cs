@@ -17,7 +17,7 @@ namespace KNmPlgocBD
     [GuidAttribute("7D9A9F46-5BCE-4403-9DBB-E89F5A78EF34")] // Interfaz del GUID de la Interfaz
     public interface IKNmPlgoc
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);//    ProgramLogin
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -48,8 +48,8 @@ namespace KNmPlgocBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// metodo para inicializar el server en caso de timeout, desconexion.
@@ -57,7 +57,7 @@ namespace KNmPlgocBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             int ReturnValue = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (ReturnValue == 1)
@@ -67,16 +67,16 @@ namespace KNmPlgocBD
         /// <summary>
         /// Conectar con APPServer
         /// </summary>
-        /// <param name="valueA"></param>
-        /// <param name="valueB"></param>
-        public void Set_Appserver(string valueA, string valueB)
+        /// <param name="host">host del servidor de aplicaciones</param>
+        /// <param name="port">puerto TCP</param>
+        public void Set_Appserver(string host, string port)
         {
             //Asiganar valor para reconexion.
 
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<global::KNmPlgocBD.ServiceReference.IKNmPlgocWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<global::KNmPlgocBD.ServiceReference.IKNmPlgocWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -13,12 +13,12 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        /// <param name="valueA">host del servidor de aplicaciones</param>
-        /// <param name="valueB">puerto TCP</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="host">host del servidor de aplicaciones</param>
+        /// <param name="port">puerto TCP</param>
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
 
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
