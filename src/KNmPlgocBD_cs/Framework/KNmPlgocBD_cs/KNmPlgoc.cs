@@ -43,7 +43,7 @@ namespace KNmPlgocBD
         private global::KNmPlgocBD.ServiceReference.IKNmPlgocWCF com;
 
         // validacion inactividad
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         // datos de inicializacion en caso de timeout
         private object g_data_in;
         private object g_data_out;
@@ -198,7 +198,7 @@ namespace KNmPlgocBD
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -225,7 +225,7 @@ namespace KNmPlgocBD
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -251,7 +251,7 @@ namespace KNmPlgocBD
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -277,7 +277,7 @@ namespace KNmPlgocBD
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -302,7 +302,7 @@ namespace KNmPlgocBD
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -377,11 +377,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -401,11 +401,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -431,11 +431,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -458,11 +458,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -483,11 +483,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -560,11 +560,11 @@ namespace KNmPlgocBD
             }
             catch (System.ServiceModel.CommunicationException cmmEx)
             {
-                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(cmmEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
