@@ -448,9 +448,7 @@ namespace KNmPlgocBD
             try
             {
                 object[] pDataIn = (object[])pDataIN;
-                int ReturnValue = com.GenerarRMT(pDataIn);
-
-                return ReturnValue;
+                return com.GenerarRMT(pDataIn);
             }
             catch (System.ServiceModel.FaultException wcfFaultEx)
             {
