@@ -313,7 +313,7 @@ namespace KNmPlgocBD
         #endregion //IAppServer Members
 
 
-        #region IKF_ARXX040 Members
+        #region IKNmPlgoc Members
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -570,7 +570,7 @@ namespace KNmPlgocBD
             }
         }
 
-        #endregion // IKF_ARXX040 Members
+        #endregion // IKNmPlgoc Members
 
         #region Miembros de IDisposable
 
