@@ -157,8 +157,8 @@ namespace KNmPlgocBD.Tests
         {
             using (KNmPlgoc plgoc = Conectar())
             {
-                Filas(plgoc, "create table sql5 (a integer, b text); insert into sql5 values (1, 'uno'), (2, null)");
-                object[] filas = Filas(plgoc, "select a, b from sql5 order by a");
+                Filas(plgoc, "create table numeros (a integer, b text); insert into numeros values (1, 'uno'), (2, null)");
+                object[] filas = Filas(plgoc, "select a, b from numeros order by a");
                 Assert.Equal(new object[] { 1L, "uno" }, (object[])filas[0]);
                 Assert.Equal(new object[] { 2L, null }, (object[])filas[1]);
 
@@ -174,10 +174,10 @@ namespace KNmPlgocBD.Tests
         {
             using (KNmPlgoc plgoc = Conectar())
             {
-                Filas(plgoc, "create table gen6 (a integer, b text)");
+                Filas(plgoc, "create table generico (a integer, b text)");
                 object datos;
-                Assert.Equal(1, plgoc.Generic(new object[] { "insert into gen6 values (@p1, @p2)", 7, "siete" }, out datos));
-                Assert.Equal(1, plgoc.Generic(new object[] { "select b from gen6 where a = @p1", 7 }, out datos));
+                Assert.Equal(1, plgoc.Generic(new object[] { "insert into generico values (@p1, @p2)", 7, "siete" }, out datos));
+                Assert.Equal(1, plgoc.Generic(new object[] { "select b from generico where a = @p1", 7 }, out datos));
                 Assert.Equal("siete", ((object[])((object[])datos)[0])[0]);
             }
         }
